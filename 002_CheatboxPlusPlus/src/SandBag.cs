@@ -1,0 +1,15 @@
+namespace CheatboxPlusPlus
+{
+	/// <summary>
+	/// Spawning is handed to CustomObjects; nothing is instantiated here.
+	/// </summary>
+	internal class SandBag : SpawnableItem
+	{
+		private CustomObjects dl;
+
+		internal override void Spawn()
+		{
+			dl.SpawnSandbag();
+		}
+	}
+}
