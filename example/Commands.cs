@@ -14,6 +14,8 @@ namespace Example
         {
             Host.Reset(dataFolder);
             Scene.Build();
+            // The menu comes first in each OnGUI pass, so its controls keep their numbers.
+            Host.Load<CheatboxPlusPlus.Cpp>();
             Host.Load<UltimateGrab.UltimateGrab>();
         }
 

@@ -115,7 +115,8 @@ namespace CheatboxPlusPlus
         {
             // Casts at most 4 units down. If nothing is hit, the position stays as it is. Example:
             // a hit at y = 2 with offset -1.507 puts the floor jack at y = 0.493.
-            if (Physics.Raycast(hoist.transform.position, Vector3.down, out var hit, maxDistance: 4f, ~LayerMask.NameToLayer("Tools")))
+            // The mask leaves out the Tools layer's bit, so the cast looks past tools.
+            if (Physics.Raycast(hoist.transform.position, Vector3.down, out var hit, maxDistance: 4f, ~(1 << LayerMask.NameToLayer("Tools"))))
             {
                 hoist.transform.position = hit.point + Vector3.up * offset;
             }
@@ -411,15 +412,15 @@ namespace CheatboxPlusPlus
 
 		public void TeleportToPlayer()
 		{
-			Helpers.TeleportToPlayer(obj);
 			var parent = obj.transform.parent;
-			// When the parent's "Data" FSM reports Installed, the freeze and the onTeleport
-			// callback are skipped. The move above has already happened.
+			// When the parent's "Data" FSM reports Installed, the part is left where it is: the
+			// move, the freeze and the onTeleport callback are skipped.
 			if (parent?.GetPlayMaker("Data")?.GetVariable<HutongGames.PlayMaker.FsmBool>("Installed")?.Value == true)
 			{
 				Cpp.SetMessage("<color=red>Can't teleport installed stuff!</color>", 2f);
 				return;
 			}
+			Helpers.TeleportToPlayer(obj);
 			FreezeRigidbody(obj);
 			onTeleport?.Invoke(obj);
 		}
