@@ -1,5 +1,6 @@
 using System.Linq;
 using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
 using MSCLoader;
 using UnityEngine;
 
@@ -85,6 +86,95 @@ namespace Example
             Box(Make("toolbox", new Vector3(0, 0.25f, 2)), new Vector3(0.5f, 0.5f, 0.5f), body: false).layer = LayerMask.NameToLayer("Tools");
 
             BuildTeleportTargets();
+            BuildCars();
+            BuildTomfoolery();
+        }
+
+        /// <summary>
+        /// The player cars (an AxisCarController on each), BUS and HEPPA (NPC cars) and an inactive
+        /// VAN: each with a Drivetrain, Axles of two wheels, CarDynamics, a GearIndicator FSM and a
+        /// starter's StartHelp FSM. SORBET's wheels have kingpins; GIFU has a third axle.
+        /// </summary>
+        static void BuildCars()
+        {
+            FsmVariables.GlobalVariables.Add(new FsmString { Name = "GUIgear" });
+            var starters = Make("STARTERS", Vector3.zero);
+            Box(Make("VAN", new Vector3(50, 1, -20)), new Vector3(2, 1.5f, 4));
+            var cars = new[] { "CORRIS", "SORBET(190-200psi)", "GIFU(750/450psi)", "KEKMET(350-400psi)", "MACHTWAGEN", "BACHGLOTZ(1905kg)", "JONNEZ ES(Clone)", "BUS", "HEPPA", "VAN" };
+            foreach (var name in cars)
+            {
+                var car = Host.Find(name);
+                var drivetrain = car.AddComponent<Drivetrain>();
+                drivetrain.maxPower = 100;
+                drivetrain.maxPowerRPM = 5000;
+                drivetrain.maxTorque = 150;
+                drivetrain.maxTorqueRPM = 3000;
+                drivetrain.engineInertia = 0.3f;
+                drivetrain.finalDriveRatio = 4;
+                drivetrain.gearRatios = new[] { -3.5f, 0f, 3.5f, 2f, 1.4f, 1f };
+                drivetrain.gear = 2;
+                if (name == "BUS" || name == "HEPPA" || name == "VAN") car.AddComponent<CarController>();
+                else car.AddComponent<AxisCarController>();
+                car.AddComponent<CarDynamics>();
+                var axles = car.AddComponent<Axles>();
+                var number = 0;
+                Axle MakeAxle(float z, bool powered)
+                {
+                    var axle = new Axle { powered = powered, suspensionRate = 20000, maxSteeringAngle = z > 0 ? 30 : 0 };
+                    axle.wheels = new[] { MakeWheel(car, -0.8f, z, ++number), MakeWheel(car, 0.8f, z, ++number) };
+                    return axle;
+                }
+                axles.frontAxle = MakeAxle(1.3f, false);
+                axles.rearAxle = MakeAxle(-1.3f, true);
+                if (name == "GIFU(750/450psi)") axles.otherAxles = new[] { MakeAxle(-2.5f, true) };
+                drivetrain.poweredWheels = axles.rearAxle.wheels.Concat(axles.otherAxles.SelectMany(a => a.wheels)).ToArray();
+                Fsm(car, "GearIndicator", State("Gear"));
+
+                var starterName = name == "MACHTWAGEN" ? "Taxi" : name.Split('(')[0];
+                var starter = Make("STARTERx" + starterName, Vector3.zero, starters.transform);
+                Fsm(starter, "StartHelp", State("State 1", new FsmStateAction[] { new SetProperty(), new SetProperty { targetProperty = new FsmProperty { IntParameter = new FsmInt { Name = "Neutral" } } } }));
+            }
+            Host.Find("VAN").SetActive(false);
+        }
+
+        /// <summary>A wheel with a rim child; on SORBET a kingpin whose Position FSM sets the wheel's place.</summary>
+        static Wheel MakeWheel(GameObject car, float x, float z, int number)
+        {
+            var sorbet = car.name == "SORBET(190-200psi)";
+            var parent = sorbet ? car.transform.Find("Wheels") ?? Make("Wheels", car.transform.position, car.transform).transform : car.transform;
+            var wheelObject = Make("Wheel" + number, car.transform.position + new Vector3(x, -0.5f, z), parent);
+            Make("rim", wheelObject.transform.position, wheelObject.transform);
+            var wheel = wheelObject.AddComponent<Wheel>();
+            wheel.radius = 0.3f;
+            wheel.rimRadius = 0.2f;
+            if (sorbet)
+                Fsm(Make("Kingpin" + number, wheelObject.transform.position, car.transform), "Position", State("Angle", new FsmStateAction[]
+                {
+                    new SetPosition(),
+                    new SetPosition { lateUpdate = true, target = wheelObject.transform, localPosition = wheelObject.transform.localPosition },
+                    new SetPosition { lateUpdate = true, target = wheelObject.transform, localPosition = wheelObject.transform.localPosition },
+                }));
+            if (car.name == "CORRIS") Fsm(wheelObject, "SetGrip", State("Grip"));
+            return wheel;
+        }
+
+        /// <summary>What Tomfoolery switches on: the hydrocopter, JOKKIS and a few odd objects.</summary>
+        static void BuildTomfoolery()
+        {
+            var copter = Make("HYDROCOPTER", new Vector3(30, 3, 0));
+            copter.AddComponent<Rigidbody>();
+            Make("Force", copter.transform.position, Make("ThrustPoint", copter.transform.position, copter.transform).transform);
+            var sound = Make("GameObject", copter.transform.position, copter.transform);
+            sound.AddComponent<AudioDistortionFilter>();
+            sound.AddComponent<AudioSource>();
+            Fsm(sound, "FSM", State("State 1", new FsmStateAction[] { new SetAudioVolume(), new SetAudioVolume(), new SetAudioVolume(), new SetAudioVolume { volume = 1f } }));
+            copter.SetActive(false);
+
+            Make("JOKKIS", new Vector3(35, 1, 0), active: false).AddComponent<Drivetrain>();
+            Make("Amikset", new Vector3(40, 1, 0), Make("NPC_CARS", Vector3.zero).transform, active: false);
+            Make("potato box(xxxxx)", new Vector3(45, 1, 0), active: false);
+            Make("MAITO", new Vector3(50, 1, 0), active: false);
+            Make("DriveshaftCommon", new Vector3(55, 1, 0), active: false);
         }
 
         static void BuildTeleportTargets()
@@ -100,7 +190,6 @@ namespace Example
             var parkingBrake = Make("ParkingBrake", Vector3.zero, Make("Dashboard", Vector3.zero, Host.Find("KEKMET(350-400psi)").transform).transform);
             Detacher(parkingBrake, "Use", "GLOBALEVENT", "Engaged");
             Detacher(Host.Find("FLATBED"), "Detach", "TRAILERDETACH", "Hitch");
-            Host.Find("JONNEZ ES(Clone)").SetActive(false);
 
             // Car stuff and items in rows at z = 20 and z = 30; the last car part is missing.
             var carStuff = new[] { "spanner set(itemx)", "ratchet set(Clone)", "wiring mess(itemx)", "digging bar(itemx)", "parts magazine(itemx)", "gasoline can(itemx)", "diesel can(itemx)", "warning triangle(itemx)", "car jack(itemx)", "floor jack(itemx)", "motor hoist(itemx)", "Engine Block(VINX0)", "Cylinder Head(VINX0)", "Clutch Cover Plate(VINX0)", "Extinguisher Clamp(VINXX)", "Parcel Shelf(VINXX)" };
@@ -110,6 +199,7 @@ namespace Example
             for (int i = 0; i < items.Length; i++)
                 Box(Make(items[i], new Vector3(-40 + 3 * i, 0.5f, 30)), new Vector3(0.5f, 0.5f, 0.5f));
             Detacher(Host.Find("bucket lid(itemx)"), "Removal", "REMOVE", "OnBucket");
+            Host.Find("Parcel Shelf(VINXX)").SetActive(false);
             var cds = Make("CDs", new Vector3(20, 0.5f, 30));
             Make("cd(item2)", new Vector3(20, 0.5f, 30), cds.transform);
             Make("cd(item3)", new Vector3(21, 0.5f, 30), cds.transform);

@@ -64,8 +64,6 @@ namespace Tests
         {
             OpenMenu();
             Click("Vehicles", 1);
-            var list = Gui();
-            Assert.Contains("\"<color=grey>Jonnez es</color>\"", list);
             Click("Corris");
             Assert.Equal("CORRIS: active True, position (0.0, 1.0, 2.0), rotation (0.0, 0.0, 0.0), velocity (0.0, 0.0, 0.0), kinematic True, gravity True", Last(Do("where CORRIS")).Replace("-0.0", "0.0"));
             Assert.EndsWith("kinematic False, gravity True", Last(Do("frames 1\nwhere CORRIS")));
@@ -73,6 +71,11 @@ namespace Tests
             var detached = Do("where Engaged\nwhere Hitch");
             Assert.Contains("Engaged: active False", detached);
             Assert.Contains("Hitch: active False", detached);
+            // An inactive object's button and a missing one's are disabled.
+            Click("Car stuff", 1);
+            var list = Gui();
+            Assert.Contains("\"<color=grey>Parcel shelf</color>\"", list);
+            Assert.Contains("\"<color=grey></color>\"", list);
         }
 
         [Fact]

@@ -23,8 +23,9 @@ namespace CheatboxPlusPlus
             readSettings = new JsonSerializerSettings();
             readSettings.Converters = new List<JsonConverter>(1) { new Vector3Converter() };
             readSettings.NullValueHandling = NullValueHandling.Ignore;
-            // Reading ignores type names in the file, so the requested T sets the type.
-            readSettings.TypeNameHandling = TypeNameHandling.None;
+            // Reading takes the type names written in the file where they are, so a list of
+            // interfaces (a tune's configs) reads back as its classes.
+            readSettings.TypeNameHandling = TypeNameHandling.Auto;
         }
 
         //

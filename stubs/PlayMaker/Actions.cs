@@ -38,9 +38,13 @@ namespace HutongGames.PlayMaker.Actions
         public override void OnEnter() => storeResult.Value = new System.Random().Next(min.Value, max.Value + 1);
     }
 
+    /// <summary>Puts the target at its local position (nothing without a target).</summary>
     public class SetPosition : FsmStateAction
     {
         public bool lateUpdate;
+        public Transform target;
+        public Vector3 localPosition;
+        public override void OnEnter() { if (target != null) target.localPosition = localPosition; }
     }
 
     public class SetProperty : FsmStateAction

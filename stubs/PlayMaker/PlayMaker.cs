@@ -18,6 +18,12 @@ public class PlayMakerFSM : MonoBehaviour
 
     private void Start() => Fsm.Start();
 
+    /// <summary>Switching a started FSM off and on restarts it.</summary>
+    private void OnEnable()
+    {
+        if (started) Fsm.Start();
+    }
+
     private void Update() => Fsm.Update();
 
     internal override void OnCloned(Dictionary<object, object> map) => Fsm = Fsm.Clone(map);

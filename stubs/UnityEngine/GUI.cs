@@ -132,9 +132,14 @@ namespace UnityEngine
         /// <summary>Records a control; true when the host pressed it (a disabled control takes nothing).</summary>
         internal static bool Add(string kind, string text, string toolTip = null, string value = null, GUIStyle style = null, Color? background = null)
         {
-            var c = new GuiControl { kind = kind, text = text, toolTip = toolTip, value = value, enabled = enabled, name = nextName, background = background };
+            var c = new GuiControl { kind = kind, text = text, toolTip = toolTip, value = value, enabled = enabled, background = background };
             c.fontSize = style != null && style.fontSize > 0 ? style.fontSize : skin.font.fontSize;
-            nextName = null;
+            // A label is no control: the name waits for the next control.
+            if (kind != "label")
+            {
+                c.name = nextName;
+                nextName = null;
+            }
             controls.Add(c);
             return enabled && kind != "label" && controls.Count == pendingClick;
         }
