@@ -156,6 +156,50 @@ namespace Tests
             Assert.Equal(2, neutral.Value);
         }
 
+        /// <summary>A run that tunes SORBET's max power to 250 and lets it save.</summary>
+        static void SaveSorbetTune()
+        {
+            OpenTool();
+            Tune("Sorbet", "Engine");
+            Type("Max power", "250");
+            Do("frames 25");
+        }
+
+        static float SorbetPower => Car<Drivetrain>("SORBET(190-200psi)").maxPower;
+
+        [Fact]
+        public void SavedTunesAreReadBackAndAppliedAtLoad()
+        {
+            SaveSorbetTune();
+            Assert.Contains("\"maxPower\": 250.0", SavedTunes);
+            Assert.DoesNotContain("RGBA(0.500, 0.500, 0.500, 1.000)>Apply", Gui());
+            Assert.Equal(100f, SorbetPower);
+
+            OpenTool(data);
+            Assert.Equal(250f, SorbetPower);
+            Assert.Contains("\"Tune enabled\" [green]", Gui());
+            Assert.Contains("\"maxPower\": 250.0", SavedTunes);
+        }
+
+        [Fact]
+        public void DisabledTunesAndDisableAllAreKeptFromLoadAndDeleteRemovesTheTune()
+        {
+            SaveSorbetTune();
+            Click("Back");
+            Do("frames 1");
+            Click("Tune enabled");
+            Assert.Contains("\"disabled\": true", SavedTunes);
+            OpenTool(data);
+            Assert.Equal(100f, SorbetPower);
+            Click("Tune disabled");
+            Click("Disable all tunes");
+            Assert.Contains("\"disableAll\": true", SavedTunes);
+            OpenTool(data);
+            Assert.Equal(100f, SorbetPower);
+            Click("<color=red>X</color>");
+            Assert.DoesNotContain("SORBET", SavedTunes);
+        }
+
         /// <summary>The labels of the gear fields.</summary>
         static string[] GearNames() => Host.Controls.Where(c => c.kind == "label" && c.text.StartsWith("<b>") && c.text.EndsWith("</b>: ") && !c.text.Contains("size"))
             .Select(c => c.text[3..^6]).ToArray();
