@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Linq;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
@@ -88,6 +89,175 @@ namespace Example
             BuildTeleportTargets();
             BuildCars();
             BuildTomfoolery();
+            BuildSpawners();
+        }
+
+        /// <summary>The game's action that copies a spawner's value into the new object's Data FSM.</summary>
+        public class CopyFloat : FsmStateAction
+        {
+            public FsmFloat from;
+            public FsmGameObject target;
+            public string variable;
+            public override void OnEnter() => target.Value.GetPlayMaker("Data").GetVariable<FsmFloat>(variable).Value = from.Value;
+        }
+
+        /// <summary>The game's action that makes a batch: it goes back to Create product until count objects are made.</summary>
+        public class Batch : FsmStateAction
+        {
+            public int count, made;
+            public override void OnEnter()
+            {
+                if (++made < count) Fsm.Event("AGAIN");
+                else made = 0;
+            }
+        }
+
+        /// <summary>The game's action that picks the material named by the index.</summary>
+        public class PickMaterial : FsmStateAction
+        {
+            public FsmInt index;
+            public FsmMaterial store;
+            public string[] names;
+            public override void OnEnter() => store.Value = new Material(names[index.Value]);
+        }
+
+        static FsmStateAction Nothing => new SetPosition();
+
+        /// <summary>
+        /// A spawner under "Spawner": Idle (SPAWNITEM → Create product) and Create product
+        /// (CreateObject Prefab → New, then copies the variable into the new object's Data FSM).
+        /// </summary>
+        static PlayMakerFSM Spawner(string name, GameObject prefab, NamedVariable copied = null, string copiedTo = null, int batch = 1, string parent = "Spawner", string fsmName = "Spawn")
+        {
+            var obj = Make(name, Vector3.zero, (Host.Find(parent) ?? Make(parent, Vector3.zero, Host.Find("Spawner")?.transform)).transform);
+            var fsm = Fsm(obj, fsmName);
+            var prefabVar = Var(fsm, new FsmGameObject { Name = "Prefab", Value = prefab });
+            var newVar = Var(fsm, new FsmGameObject { Name = "New" });
+            var create = new FsmStateAction[] { new CreateObject { gameObject = prefabVar, storeObject = newVar } };
+            if (copied != null) create = create.Append(new CopyFloat { from = Var(fsm, (FsmFloat)copied), target = newVar, variable = copiedTo }).ToArray();
+            fsm.Fsm.States = new[]
+            {
+                State("Idle", null, ("SPAWNITEM", "Create product")),
+                State("Create product", create, ("FINISHED", "Next")),
+                State("Next", new FsmStateAction[] { new Batch { count = batch } }, ("AGAIN", "Create product"), ("FINISHED", "Idle")),
+            };
+            fsm.Fsm.StartState = "Idle";
+            return fsm;
+        }
+
+        /// <summary>A car part prefab with a Data FSM that holds its wear.</summary>
+        static GameObject Part(string name, params FsmState[] dataStates)
+        {
+            var part = Host.Prefab(new GameObject(name));
+            Box(part, new Vector3(0.5f, 0.2f, 0.5f));
+            Var(Fsm(part, "Data", dataStates), new FsmFloat { Name = "Wear" });
+            return part;
+        }
+
+        /// <summary>Check save (Exists on ThisPart last: LOAD → Load, NEW → Randomize), Randomize → Load, Load → the state that picks the material.</summary>
+        static PlayMakerFSM Saved(GameObject part, string fsmName, FsmInt index, int max, FsmMaterial material, string[] names, string materialState)
+        {
+            var fsm = Fsm(part, fsmName);
+            var thisPart = Var(fsm, new FsmGameObject { Name = "ThisPart" });
+            Var(fsm, index);
+            Var(fsm, material);
+            fsm.Fsm.States = new[]
+            {
+                State("Check save", new FsmStateAction[] { Nothing, new Exists { variable = thisPart, trueEvent = "LOAD", falseEvent = "NEW" } }, ("LOAD", "Load"), ("NEW", "Randomize")),
+                State("Randomize", new FsmStateAction[] { new RandomInt { min = new FsmInt(), max = new FsmInt { Value = max }, storeResult = index } }, ("FINISHED", "Load")),
+                State("Load", null, ("FINISHED", materialState)),
+                State(materialState, new FsmStateAction[] { new PickMaterial { index = index, store = material, names = names } }),
+            };
+            fsm.Fsm.StartState = "Check save";
+            return fsm;
+        }
+
+        static GameObject Painted(string name)
+        {
+            var part = Part(name);
+            var paint = Saved(part, "Paint", new FsmInt { Name = "PaintType" }, 3, new FsmMaterial { Name = "Material" },
+                new[] { "CAR_PAINT_GLOSS", "CAR_PAINT_MATTE", "CAR_PAINT_METALLIC", "CAR_PAINT_PEARL", "CAR_PAINT_CHROME", "CAR_PAINT_RUST", "CAR_PAINT_PRIMER" }, "Paint");
+            Var(paint, new FsmInt { Name = "PaintTypeRegularMax", Value = 3 });
+            Var(paint, new FsmInt { Name = "PaintTypeSpecialMin", Value = 4 });
+            Var(paint, new FsmInt { Name = "PaintTypeSpecialMax", Value = 6 });
+            Var(paint, new FsmString { Name = "Code" });
+            Var(paint, new FsmColor { Name = "Color" });
+            return part;
+        }
+
+        /// <summary>
+        /// The game's spawners and the databases their items read: a shop item, car parts
+        /// (painted, a door, an axle, a seat, a steering rack, an instrument panel, a spring),
+        /// motor oil and a material part.
+        /// </summary>
+        static void BuildSpawners()
+        {
+            var database = Make("AssembyDatabase", Vector3.zero, Host.Find("CORRIS").transform);
+            var colors = Make("FactoryColors", Vector3.zero, database.transform);
+            var letters = colors.AddComponent<PlayMakerArrayListProxy>();
+            letters.referenceName = "Letters";
+            letters._arrayList = new ArrayList { "A", "B", "C" };
+            var codes = colors.AddComponent<PlayMakerHashTableProxy>();
+            codes.referenceName = "Codes";
+            codes._hashTable = new Hashtable { { "A", Color.red }, { "B", Color.green }, { "C", Color.white }, { "Y", new Color(1f, 1f, 0f) } };
+            var axleTypes = Make("Mechanical", Vector3.zero, database.transform).AddComponent<PlayMakerArrayListProxy>();
+            axleTypes.referenceName = "AxleTypes";
+            axleTypes._arrayList = new ArrayList { "Standard", "Heavy", "Sport" };
+            var oils = Make("AssemblyDBOthers", Vector3.zero).AddComponent<PlayMakerArrayListProxy>();
+            oils.referenceName = "MotorOilMaterial";
+            oils._arrayList = new ArrayList { new Material("oil 0W-30"), new Material("oil 5W-40"), new Material("oil 10W-60") };
+
+            Make("Spawner", Vector3.zero);
+
+            var coolant = Host.Prefab(new GameObject("coolant(itemx)"));
+            Var(Fsm(coolant, "Data"), new FsmFloat { Name = "Condition" });
+            Spawner("Coolant", coolant, new FsmFloat { Name = "Condition", Value = 40 }, "Condition", batch: 2);
+
+            var oil = Host.Prefab(new GameObject("motor oil(itemx)"));
+            oil.AddComponent<MeshRenderer>().material = new Material("oil");
+            Var(Fsm(oil, "Use"), new FsmInt { Name = "Type" });
+            Spawner("MotorOil", oil, parent: "CreateItemsSeparate", fsmName: "MotorOil");
+
+            FsmFloat Wear() => new FsmFloat { Name = "MinimumWear", Value = 20 };
+            Spawner("Fender", Painted("VIN402"), Wear(), "Wear");
+            var door = Painted("VIN407");
+            Var(door.GetPlayMaker("Paint"), new FsmInt { Name = "Trim" });
+            Spawner("DoorLeft", door, Wear(), "Wear");
+
+            var type = new FsmString { Name = "Type" };
+            var axle = Part("VIN311", State("Randomize", new FsmStateAction[] { Nothing, Nothing, new ArrayListGetRandom { list = axleTypes._arrayList, storeVariable = type } }));
+            Var(axle.GetPlayMaker("Data"), type);
+            Spawner("RearAxle", axle, Wear(), "Wear");
+
+            var seat = Part("VIN520");
+            Var(Saved(seat, "Upholstery", new FsmInt { Name = "MaterialID" }, 3, new FsmMaterial { Name = "SelectedMaterial" },
+                new[] { "Upholstery_Black", "Upholstery_Red", "Upholstery_Blue", "Upholstery_Tartan" }, "Upholster"), new FsmInt { Name = "IndexMax", Value = 3 });
+            Spawner("SeatDriver", seat, Wear(), "Wear");
+
+            FsmFloat toe = new FsmFloat { Name = "Toe" }, camber = new FsmFloat { Name = "Camber" };
+            var rack = Part("VIN209", State("Init", new FsmStateAction[]
+            {
+                new RandomFloat { min = -1f, max = 1f, storeResult = toe },
+                new RandomFloat { min = -1f, max = 1f, storeResult = camber },
+            }));
+            foreach (var v in new[] { toe, camber, new FsmFloat { Name = "RackRatio", Value = 20 } }) Var(rack.GetPlayMaker("Data"), v);
+            Spawner("SteeringRack", rack, Wear(), "Wear");
+
+            var panelType = new FsmInt { Name = "Type" };
+            var panel = Part("VIN506", State("State 1", null, ("FINISHED", "State 2")), State("State 2", new FsmStateAction[] { Nothing, Nothing, new RandomInt { min = new FsmInt(), max = new FsmInt { Value = 3 }, storeResult = panelType } }));
+            Var(panel.GetPlayMaker("Data"), panelType);
+            Spawner("InstrumentPanel", panel, Wear(), "Wear");
+
+            var spring = Part("VIN350");
+            Var(spring.GetPlayMaker("Data"), new FsmFloat { Name = "SettingSpringRate" });
+            Var(spring.GetPlayMaker("Data"), new FsmFloat { Name = "SettingTravel" });
+            Spawner("CoilSpring", spring, Wear(), "Wear");
+
+            var hubcap = Host.Prefab(new GameObject("hubcap(itemx)"));
+            Var(Fsm(hubcap, "Material", State("Wait"), State("Regular")), new FsmInt { Name = "MaterialID" });
+            var hubcaps = Spawner("Hubcap", hubcap).gameObject;
+            foreach (var (option, id) in new[] { ("Steel", 0), ("Chrome", 1), ("Black", 2) })
+                Var(Fsm(Make(option, Vector3.zero, hubcaps.transform), "Option"), new FsmInt { Name = "MaterialID", Value = id });
         }
 
         /// <summary>

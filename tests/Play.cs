@@ -41,9 +41,13 @@ namespace Tests
                 Console.WriteLine(Commands.Run(line));
         });
 
-        /// <summary>The number of the control of the last pass whose text contains this; skip passes over earlier ones.</summary>
-        internal static int Number(string text, int skip = 0) =>
-            Host.Controls.Select((c, i) => (c, i)).Where(x => x.c.text?.Contains(text) == true).Skip(skip).First().i + 1;
+        /// <summary>The number of the control of the last pass whose text is this, else contains it; skip passes over earlier ones.</summary>
+        internal static int Number(string text, int skip = 0)
+        {
+            var numbered = Host.Controls.Select((c, i) => (c, i)).ToList();
+            var exact = numbered.Where(x => x.c.text == text).ToList();
+            return (exact.Count > skip ? exact : numbered.Where(x => x.c.text?.Contains(text) == true)).Skip(skip).First().i + 1;
+        }
 
         /// <summary>The number of a control of that kind ("text", "slider") in the last pass.</summary>
         internal static int Kind(string kind, int skip = 0) =>

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using HutongGames.PlayMaker;
 using System.Text.RegularExpressions;
 using MSCLoader;
 using UnityEngine;
@@ -76,6 +78,7 @@ namespace CheatboxPlusPlus
             carTuning = new CarTuning();
             tomfoolery = new Tomfoolery();
             customObjects = new CustomObjects();
+            LoadItems();
 
             // Every concrete cheat class of this assembly becomes a component of the runner's object.
             cheats = typeof(Cpp).Assembly.GetTypes()
@@ -102,6 +105,9 @@ namespace CheatboxPlusPlus
             Show.OnGUI();
 
             if (menuOpen) DrawMenu();
+
+            // The preview goes with the spawner's tool.
+            if ((!menuOpen || curSelectedTool != spawnTool) && selectedItem != null) SelectItem(null);
 
             DrawMessage();
         }
@@ -144,9 +150,90 @@ namespace CheatboxPlusPlus
                 curSelectedTool = selected ? null : tool;
         }
 
+        #region Spawner
+
+        private List<SpawnableItem> items;
+        private SpawnableItem selectedItem;
+        private GameObject displayObject;
+        private Vector2 spawnerScroll;
+
+        /// <summary>
+        /// An entry for every game spawner under "Spawner", of the kind its FSM and prefab call
+        /// for, then the sandbag.
+        /// </summary>
+        private void LoadItems()
+        {
+            items = new List<SpawnableItem>();
+            var motorOil = Helpers.Find("Spawner/CreateItemsSeparate/MotorOil")?.GetPlayMaker("MotorOil");
+            var spawners = Helpers.Find("Spawner")?.GetComponentsInChildren<PlayMakerFSM>(true)
+                .Where(f => f.GetVariable<FsmGameObject>("Prefab") != null && f.GetState("Create product") != null && f.GetState("Idle") != null)
+                ?? new PlayMakerFSM[0];
+
+            foreach (var fsm in spawners)
+            {
+                // One spawner that can't be read loses its own entry only.
+                Try(() =>
+                {
+                    var name = Show.CleanName(fsm.name);
+                    if (fsm == motorOil)
+                        items.Add(new MotorOil());
+                    else if (fsm.GetVariable<FsmFloat>("MinimumWear") != null)
+                        items.Add(new CarPart(name, fsm));
+                    else if (fsm.GetComponentsInChildren<PlayMakerFSM>().Any(f => f != fsm && f.GetVariable<FsmInt>("MaterialID") != null))
+                        items.Add(new MaterialPart(fsm));
+                    else
+                        items.Add(new ShopItem(name, fsm));
+
+                    if (fsm.GetVariable<FsmGameObject>("Prefab").Value.GetPlayMaker("Data")?.GetVariable<FsmFloat>("SettingSpringRate") != null)
+                        items.Add(new CustomSpring(fsm));
+                });
+            }
+
+            items.Add(new SandBag(customObjects));
+        }
+
         private void DrawSpawner()
         {
+            spawnerScroll = GUILayout.BeginScrollView(spawnerScroll);
+            foreach (var item in items)
+            {
+                if (Show.Switch(item.displayName, item == selectedItem, item.toolTip) && item != selectedItem)
+                    SelectItem(item);
+            }
+            GUILayout.EndScrollView();
+
+            if (selectedItem == null) return;
+
+            GUILayout.Space(10f);
+            var refreshDisplayPrefab = false;
+            selectedItem.ShowInfo(ref refreshDisplayPrefab);
+            if (refreshDisplayPrefab) SelectItem(selectedItem);
+
+            if (GUILayout.Button("Spawn"))
+                selectedItem.Spawn();
         }
+
+        /// <summary>
+        /// Selects the item and rebuilds the preview: an inert copy of its prefab (kinematic, no
+        /// colliders) in front of the player.
+        /// </summary>
+        private void SelectItem(SpawnableItem item)
+        {
+            selectedItem = item;
+            if (displayObject != null) UnityEngine.Object.Destroy(displayObject);
+            displayObject = null;
+            if (item?.displayPrefab == null) return;
+
+            displayObject = UnityEngine.Object.Instantiate(item.displayPrefab);
+            foreach (var rb in displayObject.GetComponentsInChildren<Rigidbody>(true))
+                rb.isKinematic = true;
+            foreach (var collider in displayObject.GetComponentsInChildren<Collider>(true))
+                collider.enabled = false;
+            Helpers.TeleportToPlayer(displayObject);
+            item.InitializeDisplayPrefab(displayObject);
+        }
+
+        #endregion
 
         private void DrawMessage()
         {

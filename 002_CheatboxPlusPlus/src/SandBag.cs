@@ -7,6 +7,11 @@ namespace CheatboxPlusPlus
 	{
 		private CustomObjects dl;
 
+		internal SandBag(CustomObjects dl) : base("Sandbag", null)
+		{
+			this.dl = dl;
+		}
+
 		internal override void Spawn()
 		{
 			dl.SpawnSandbag();
