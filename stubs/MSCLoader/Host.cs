@@ -20,6 +20,7 @@ namespace MSCLoader
             mods.Clear();
             Settings.sliders.Clear();
             Keybind.keybinds.Clear();
+            HutongGames.PlayMaker.FsmVariables.GlobalVariables = new HutongGames.PlayMaker.FsmVariables();
         }
 
         /// <summary>Creates the mod, runs ModSetup, then its ModSettings and OnLoad functions.</summary>
