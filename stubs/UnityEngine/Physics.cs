@@ -54,7 +54,6 @@ namespace UnityEngine
         public Collider collider;
         public Vector3 point;
         public float distance;
-        public Transform transform => collider.transform;
     }
 
     public static class LayerMask
