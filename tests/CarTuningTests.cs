@@ -116,6 +116,20 @@ namespace Tests
         }
 
         [Fact]
+        public void WheelOffsetWithoutKingpinPushesEachWheelOutwardAndUpIsNegated()
+        {
+            OpenTool();
+            Tune("Machtwagen", "Axles");
+            Click("<b>Front</b>");
+            Type("Wheel offset", "5");
+            Do($"set {Number("Wheel offset") + 3} 1\nframes 2");
+            Click("Apply");
+            var wheels = Car<Axles>("MACHTWAGEN").frontAxle.wheels;
+            Assert.Equal((-0.85f, -0.51f), (wheels[0].transform.localPosition.x, wheels[0].transform.localPosition.y));
+            Assert.Equal((0.85f, -0.51f), (wheels[1].transform.localPosition.x, wheels[1].transform.localPosition.y));
+        }
+
+        [Fact]
         public void GripFactorOnCorrisSwitchesTheWheelsSetGripOff()
         {
             OpenTool();

@@ -25,6 +25,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AnErrorInAToolGoesToTheConsoleAndTheMenuStaysUsable()
+        {
+            OpenMenu();
+            Click("Tomfoolery");
+            Click("\"Jokkis\" folk race car");
+            Click("Car tuning");
+            Click("More...");
+            // JOKKIS has a drivetrain but no axles: its tuning screen can't be drawn.
+            var output = Click("Jokkis") + Do("frames 1");
+            Assert.Contains("Error: System.NullReferenceException", output);
+            Assert.Contains("<color=red>Object reference not set", Gui());
+            Click("Back");
+            Do("frames 1");
+            Assert.Contains("\"Disable all tunes\"", Gui());
+        }
+
+        [Fact]
         public void PlaceSetsPositionAndYawAndAVehicleLandsThePlayerAtItsDriveTriggerAboveTheCar()
         {
             OpenMenu();

@@ -69,6 +69,7 @@ namespace CheatboxPlusPlus
 
         private void Mod_OnLoad()
         {
+            // The menu starts with no tool open.
             curSelectedTool = null;
             // The runner's object comes first: the teleports start their coroutines on it.
             var runner = new GameObject("CheatboxPlusPlus");
