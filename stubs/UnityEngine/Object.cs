@@ -138,7 +138,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             for (var t = transform; t != null; t = t.parent)
-                if (t.gameObject.GetComponent<T>() is T c && c != null) return c;
+                if (t.gameObject.GetComponent<T>() is T c) return c;
             return default;
         }
 
