@@ -88,8 +88,8 @@ namespace UnityEngine
 
     public class GUILayoutOption
     {
-        internal float? width, minWidth;
-        internal bool? expandWidth;
+        /// <summary>A fixed width; the other options don't change the recorded layout.</summary>
+        internal float? width;
     }
 
     public static class GUI
@@ -204,8 +204,8 @@ namespace UnityEngine
     public static class GUILayout
     {
         public static GUILayoutOption Width(float width) => new GUILayoutOption { width = width };
-        public static GUILayoutOption MinWidth(float width) => new GUILayoutOption { minWidth = width };
-        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption { expandWidth = expand };
+        public static GUILayoutOption MinWidth(float width) => new GUILayoutOption();
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption();
 
         public static void Label(string text, params GUILayoutOption[] options)
         {
