@@ -62,6 +62,7 @@ namespace Tests
             Tune("Corris", "Engine", "Axles");
             Click("<b>Front</b>");
             var corris = Gui();
+            Assert.Contains("\"<color=#808080FF>Apply</color>\"", corris);
             Assert.DoesNotContain("Gearbox", corris);
             Assert.DoesNotContain("Max torque rpm", corris);
             Assert.DoesNotContain("Suspension rate", corris);

@@ -51,6 +51,10 @@ namespace Tests
             Click("Corris");
             // The car's top is at 1.75: the capsule (2 below the point, radius 0.5) is raised past it.
             Assert.StartsWith("PLAYER: active True, position (-40.4, 4.5, -20.0)", Last(Do("where PLAYER")));
+            // The grille cover is missing: its button, after the parcel shelf's, is disabled.
+            Click("Car stuff");
+            Assert.DoesNotContain("Error", Do($"click {Number("Parcel shelf") + 1}\nframes 1"));
+            Assert.StartsWith("PLAYER: active True, position (-40.4, 4.5, -20.0)", Last(Do("where PLAYER")));
         }
 
         [Fact]
@@ -93,6 +97,21 @@ namespace Tests
             var list = Gui();
             Assert.Contains("\"<color=grey>Parcel shelf</color>\"", list);
             Assert.Contains("\"<color=grey></color>\"", list);
+        }
+
+        [Fact]
+        public void ModStuffSwitchOpensItsListAndClosesItAgain()
+        {
+            OpenMenu();
+            var teleport = (CheatboxPlusPlus.Teleport)typeof(CheatboxPlusPlus.Cpp).GetField("teleport", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CheatboxPlusPlus.Cpp.instance);
+            teleport.modObjects.Add(new CheatboxPlusPlus.Teleport.Object("crate"));
+            Do("frames 1");
+            Click("Mod stuff", 1);
+            var list = Do("frames 1\ngui");
+            Assert.Contains("\"Mod stuff\" [green]", list);
+            Assert.Contains("\"Crate\"", list);
+            Click("Mod stuff", 1);
+            Assert.DoesNotContain("\"Crate\"", Gui());
         }
 
         [Fact]

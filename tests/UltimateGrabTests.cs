@@ -59,6 +59,8 @@ namespace Tests
             Assert.Contains("\"Object CLONED\"", output);
             Assert.Contains("barrel: not found", output.Replace("\nnot found", "barrel: not found"));
             Assert.Contains("crate: active True", output);
+            // With the held source deleted, the clone is left with its gravity on.
+            Assert.EndsWith("gravity True", Last(Run("press F9\nmouse 0\nframes 1\npress Home\nframes 1\npress Delete\nframes 1\nwhere crate")));
         }
 
         [Fact]

@@ -244,6 +244,9 @@ namespace UltimateGrab
                         // saved name equal to the source object's name, which is what
                         // GameObject.Find looks up on load.
                         clone.name = grabbedObject.name.Replace("(Clone)", "");
+                        // The copy takes the held body's gravity, which is off while held.
+                        Rigidbody cloneRb = clone.GetComponent<Rigidbody>();
+                        if (cloneRb) cloneRb.useGravity = true;
                         clonedObjects.Add(clone);
                         ShowMessage("Object CLONED");
                     }

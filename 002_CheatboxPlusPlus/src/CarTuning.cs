@@ -899,6 +899,7 @@ namespace CheatboxPlusPlus
             if (GUILayout.Button("<color=orange>Back</color>"))
             {
                 selectedCar = null;
+                GUILayout.EndHorizontal();
                 return;
             }
             // Edits reach the car only through this button; unappliedChanges is cleared before

@@ -54,9 +54,9 @@ namespace CheatboxPlusPlus
         }
         public static void ShowTimeLabel(string text, float secondsLeft)
         {
-            // Hours excludes whole days, so 90000 seconds shows 01:00:00.
+            // Hours include whole days, so 90000 seconds shows 25:00:00.
             var t = TimeSpan.FromSeconds(secondsLeft);
-            Label(text, string.Format("{0:D2}:{1:D2}:{2:D2}", t.Hours, t.Minutes, t.Seconds));
+            Label(text, string.Format("{0:D2}:{1:D2}:{2:D2}", (int)t.TotalHours, t.Minutes, t.Seconds));
         }
 
         public static string String(this string value, string label = "", params GUILayoutOption[] options)
@@ -356,7 +356,7 @@ namespace CheatboxPlusPlus
             }
             var prevColor = GUI.color;
             GUI.color = col;
-            var hit = GUILayout.Button(new GUIContent($"<color={col}>Apply</color>", "Apply changes to this session (Settings are saved automatically)"), "Selector");
+            var hit = GUILayout.Button(new GUIContent($"<color=#{ColorUtility.ToHtmlStringRGBA(col)}>Apply</color>", "Apply changes to this session (Settings are saved automatically)"), "Selector");
             GUI.color = prevColor;
             return hit;
         }

@@ -263,7 +263,8 @@ namespace CheatboxPlusPlus
                 // Button text is fitted to the width measured on the previous frame, so
                 // ResetFontSize must follow every button.
                 LimitSkinFontSize(GUI.skin.button, destination.displayName, savedScrollWidth, forceWidth: true);
-                if (Show.Button(destination.displayName))
+                // An object that was not found has nothing to teleport to, so its button is disabled.
+                if (Show.Button(destination.displayName, !(destination is Object o && o.obj == null)))
                 {
                     destination.TeleportPlayer();
                 }
@@ -280,8 +281,9 @@ namespace CheatboxPlusPlus
 	        void Select(string name, Object[] objs)
 	        {
 		        // This counts as selected only when the active tool draws ShowTeleportToMe.
-		        // Delegate equality compares both target and method.
-		        var selected = curTeleportObjects == objs && Cpp.curSelectedTool?.draw == new Action(ShowTeleportToMe);
+		        // Delegate equality compares both target and method. The lists are compared by
+		        // content, because the mod stuff array is built anew each frame.
+		        var selected = curTeleportObjects != null && curTeleportObjects.SequenceEqual(objs) && Cpp.curSelectedTool?.draw == new Action(ShowTeleportToMe);
 		        if (Show.Switch(name, selected))
 		        {
 			        // Clicking the list that is already open closes the tool instead of reopening

@@ -1,7 +1,8 @@
-// Stand-in for UnityEngine's math types (Vector2, Vector3, Quaternion, Mathf, Color, Rect):
+// Stand-in for UnityEngine's math types (Vector2, Vector3, Quaternion, Mathf, Color, ColorUtility, Rect):
 // plain value types with the members the mods and the example call.
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -123,6 +124,12 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Color c && c == this;
         public override int GetHashCode() => (r, g, b, a).GetHashCode();
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
+    }
+
+    public static class ColorUtility
+    {
+        /// <summary>Each channel as two hex digits, red first and alpha last.</summary>
+        public static string ToHtmlStringRGBA(Color c) => string.Concat(new[] { c.r, c.g, c.b, c.a }.Select(v => ((int)Math.Round(Mathf.Clamp01(v) * 255f)).ToString("X2")));
     }
 
     public struct Rect
