@@ -5,16 +5,16 @@ namespace CheatboxPlusPlus
 	/// </summary>
 	internal class SandBag : SpawnableItem
 	{
-		private CustomObjects dl;
+		private CustomObjects customObjects;
 
-		internal SandBag(CustomObjects dl) : base("Sandbag", null)
+		internal SandBag(CustomObjects customObjects) : base("Sandbag", null)
 		{
-			this.dl = dl;
+			this.customObjects = customObjects;
 		}
 
 		internal override void Spawn()
 		{
-			dl.SpawnSandbag();
+			customObjects.SpawnSandbag();
 		}
 	}
 }

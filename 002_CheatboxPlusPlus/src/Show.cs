@@ -235,7 +235,7 @@ namespace CheatboxPlusPlus
             {
                 // While editing, shows the raw typed text and turns it red when it does not
                 // evaluate.
-                if (!dv(curFloatText, out var tempFloat))
+                if (!TryEvaluate(curFloatText, out var tempFloat))
                     GUI.contentColor = Color.red;
                 GUI.backgroundColor = GUI.skin.settings.selectionColor;
             }
@@ -253,7 +253,7 @@ namespace CheatboxPlusPlus
             GUI.contentColor = cC;
             GUI.backgroundColor = bC;
 
-            if (!dv(text, out var newValue))
+            if (!TryEvaluate(text, out var newValue))
                 newValue = value;
 
             // While focused, the typed text is kept and the caller gets the old value. The new
@@ -362,7 +362,7 @@ namespace CheatboxPlusPlus
         }
         #endregion
         #region "weirdMath"
-        internal static bool dv(string text, out float newValue)
+        internal static bool TryEvaluate(string text, out float newValue)
         {
             // Plain numbers parse directly. Anything else is evaluated as an expression, so "3 *
             // 2" gives 6.

@@ -437,7 +437,7 @@ namespace CheatboxPlusPlus
 		var rb = obj.GetComponent<Rigidbody>();
 		if (rb == null) return;
 		rb.isKinematic = true;
-		Runner.instance.StartCoroutine(dz(rb));
+		Runner.instance.StartCoroutine(UnfreezeAfterPhysicsStep(rb));
 	}
 
 	internal static void TeleportPlayerWithChecks(Vector3 position)
@@ -453,7 +453,7 @@ namespace CheatboxPlusPlus
 		controller.transform.position = position;
 	}
 
-	internal static IEnumerator dz(Rigidbody rb)
+	internal static IEnumerator UnfreezeAfterPhysicsStep(Rigidbody rb)
 	{
 		yield return new WaitForFixedUpdate();
 		rb.isKinematic = false;
