@@ -233,7 +233,7 @@ namespace CheatboxPlusPlus
 					string nextState = fsm.GetState("Load").Transitions[0].ToState;
 					Helpers.GoToState(fsm, nextState);
 					fsm.Fsm.Update();
-					materialName = Show.CleanName(((Material)fsm.GetVariable<FsmMaterial>("Material").Value).name.Replace("CAR_PAINT_", "").ToLower());
+					materialName = Show.CleanName(fsm.GetVariable<FsmMaterial>("Material").Value.name.Replace("CAR_PAINT_", "").ToLower());
 				}
 
 				if (isPreviewObj)
@@ -245,7 +245,7 @@ namespace CheatboxPlusPlus
 					// On a real spawn, the last action of Check save is disabled and set is
 					// injected into that state. The paint is then applied when the FSM reaches it,
 					// not immediately.
-					HutongGames.PlayMaker.FsmState check = fsm.GetState("Check save");
+					FsmState check = fsm.GetState("Check save");
 					check.GetAction<Exists>(check.Actions.Length - 1).Enabled = false;
 
 					fsm.FsmInject(check.Name, set);
@@ -383,7 +383,7 @@ namespace CheatboxPlusPlus
 
 					Helpers.GoToState(fsm, nextState);
 					fsm.Fsm.Update();
-					matName = Show.CleanName(((Material)fsm.GetVariable<FsmMaterial>("SelectedMaterial").Value).name.Split('_').Last());
+					matName = Show.CleanName(fsm.GetVariable<FsmMaterial>("SelectedMaterial").Value.name.Split('_').Last());
 				}
 
 				if (preview)
@@ -392,7 +392,7 @@ namespace CheatboxPlusPlus
 					return;
 				}
 
-				HutongGames.PlayMaker.FsmState check = fsm.GetState("Check save");
+				FsmState check = fsm.GetState("Check save");
 				check.GetAction<Exists>(check.Actions.Length - 1).Enabled = false;
 
 				fsm.FsmInject(check.Name, set);
@@ -425,7 +425,7 @@ namespace CheatboxPlusPlus
 
 				PlayMakerFSM fsm = newObj.GetPlayMaker("Data");
 
-				HutongGames.PlayMaker.FsmState init = fsm.GetState("Init");
+				FsmState init = fsm.GetState("Init");
 
 				if (aligned)
 				{

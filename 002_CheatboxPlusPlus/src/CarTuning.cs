@@ -610,11 +610,10 @@ namespace CheatboxPlusPlus
                     var str = $"Kingpin{gameObject.name.Last()}";
                     Transform kingpin = null;
                     for (var t = transform.parent; t != null && kingpin == null; t = t.parent) kingpin = t.Find(str);
-                    var fsm = (object)kingpin != null ? kingpin.GetPlayMaker("Position") : null;
+                    var fsm = kingpin != null ? kingpin.GetPlayMaker("Position") : null;
                     // Prevent rotation
                     if (fsm != null)
                     {
-                        fsm.GetVariable<HutongGames.PlayMaker.FsmVector3>("Angle");
                         // The kingpin FSM sets the wheel position in its "Angle" state. The
                         // injected action adds the offset back each time it does, or the offset
                         // would be lost.

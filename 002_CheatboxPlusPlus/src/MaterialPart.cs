@@ -9,7 +9,7 @@ namespace CheatboxPlusPlus
 		PlayMakerFSM[] options;
 		int selected;
 
-		internal MaterialPart(PlayMakerFSM spawnerFsm) : base(Show.CleanName(((UnityEngine.Object)spawnerFsm).name), spawnerFsm)
+		internal MaterialPart(PlayMakerFSM spawnerFsm) : base(Show.CleanName(spawnerFsm.name), spawnerFsm)
 		{
 			// Every other FSM under the spawner counts as one material option. The spawner's own
 			// FSM is excluded.

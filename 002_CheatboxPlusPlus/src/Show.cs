@@ -235,7 +235,7 @@ namespace CheatboxPlusPlus
             {
                 // While editing, shows the raw typed text and turns it red when it does not
                 // evaluate.
-                if (!TryEvaluate(curFloatText, out var tempFloat))
+                if (!TryEvaluate(curFloatText, out _))
                     GUI.contentColor = Color.red;
                 GUI.backgroundColor = GUI.skin.settings.selectionColor;
             }

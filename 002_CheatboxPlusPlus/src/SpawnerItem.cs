@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Linq;
 using System;
 using MSCLoader;
+using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 
 
@@ -11,7 +12,7 @@ namespace CheatboxPlusPlus
 	{
 		internal PlayMakerFSM spawnerFsm;
 
-		internal SpawnerItem(string displayName, PlayMakerFSM spawnerFsm, string toolTip = null) : base(displayName, spawnerFsm.GetVariable<HutongGames.PlayMaker.FsmGameObject>("Prefab").Value, toolTip)
+		internal SpawnerItem(string displayName, PlayMakerFSM spawnerFsm, string toolTip = null) : base(displayName, spawnerFsm.GetVariable<FsmGameObject>("Prefab").Value, toolTip)
 		{
 			this.displayName = displayName;
 			this.spawnerFsm = spawnerFsm;
@@ -31,10 +32,10 @@ namespace CheatboxPlusPlus
 		/// </summary>
 		internal static void UseSpawner(PlayMakerFSM spawner, Action<GameObject> onSpawn = null)
 		{
-			HutongGames.PlayMaker.FsmState createProduct = spawner.GetState("Create product");
-			HutongGames.PlayMaker.FsmState idle = spawner.GetState("Idle");
+			FsmState createProduct = spawner.GetState("Create product");
+			FsmState idle = spawner.GetState("Idle");
 
-			HutongGames.PlayMaker.FsmGameObject newObj = spawner.GetVariable<HutongGames.PlayMaker.FsmGameObject>("New");
+			FsmGameObject newObj = spawner.GetVariable<FsmGameObject>("New");
 
 			int spawned = 0;
 			spawner.FsmInject(createProduct.Name, delegate
@@ -58,7 +59,7 @@ namespace CheatboxPlusPlus
 			spawner.SendEvent("SPAWNITEM");
 		}
 
-		internal static void RemoveLastFSMAction(HutongGames.PlayMaker.FsmState state)
+		internal static void RemoveLastFSMAction(FsmState state)
 		{
 			// This relies on the injected hook being the last action of the state.
 			state.Actions = state.Actions.Take(state.Actions.Length - 1).ToArray();
