@@ -621,9 +621,9 @@ namespace CheatboxPlusPlus
                         {
                             transform.localPosition += offset;
                         });
-                        var action = fsm.GetState("Angle");
-                        action.GetAction<SetPosition>(1).lateUpdate = false;
-                        action.GetAction<SetPosition>(2).lateUpdate = false;
+                        var angleState = fsm.GetState("Angle");
+                        angleState.GetAction<SetPosition>(1).lateUpdate = false;
+                        angleState.GetAction<SetPosition>(2).lateUpdate = false;
                         fsm.enabled = false;
                         fsm.enabled = true;
                     }
@@ -672,12 +672,12 @@ namespace CheatboxPlusPlus
                     if (wheel == null) Init();
                     wheel.radius = ogRadius + increase;
                     // Increases rimRadius by how much it increased (still not visually perfect)
-                    var radiusIncrease = wheel.radius / ogRadius; // Matches wheel scale
-                    wheel.rimRadius = ogRimRadius * radiusIncrease;
+                    var radiusScale = wheel.radius / ogRadius; // Matches wheel scale
+                    wheel.rimRadius = ogRimRadius * radiusScale;
                     // Make children bigger as well, because i made them as small as the wheel itself ...
                     foreach (Transform child in transform)
                     {
-                        child.localScale = Vector3.one * radiusIncrease;
+                        child.localScale = Vector3.one * radiusScale;
                     }
                 }
             }

@@ -276,19 +276,19 @@ namespace CheatboxPlusPlus
         }
         public static bool CollapsibleSection(string name, object key)
         {
-            var yes = openSections.Contains(key);
-            var toggleString = yes ? "hide" : "show";
+            var open = openSections.Contains(key);
+            var toggleString = open ? "hide" : "show";
 
             if (GUILayout.Button("<color=grey>" + toggleString + " -- <color=white><b>" + name + "</b></color> -- " + toggleString + "</color>"))
             {
-                if (yes)
+                if (open)
                     openSections.Remove(key);
                 else
                     openSections.Add(key);
-                yes = !yes;
+                open = !open;
             }
 
-            return yes;
+            return open;
         }
         internal static Vector3 Vector3(Vector3 vector3, string key)
         {
@@ -307,9 +307,9 @@ namespace CheatboxPlusPlus
             // field type must accept null.
             var field = config.GetType().GetField(fieldName);
             var value = field.GetValue(config);
-            var dot = fieldName.IndexOf("__");
+            var separator = fieldName.IndexOf("__");
             // Example: "Car__MaxSpeed" gives "MaxSpeed", then "Max speed".
-            var name = dot == -1 ? fieldName : fieldName.Substring(dot + 2, fieldName.Length - dot - 2);
+            var name = separator == -1 ? fieldName : fieldName.Substring(separator + 2, fieldName.Length - separator - 2);
             name = CleanName(name);
             GUILayout.BeginHorizontal();
             var on = value != null;
